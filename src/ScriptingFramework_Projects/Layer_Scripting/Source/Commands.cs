@@ -1,0 +1,15 @@
+using Autodesk.AutoCAD.Runtime;
+using Compiler_Functions;
+using Scripting_Framework;
+namespace Layer_Script;
+public class Commands
+{
+	[CommandMethod("LAYSCRIPT")]
+	public void CmdLayerScript()
+	{
+		ClauseCompiler clauseCompiler = CompilerSettings.SetupCompiler();
+		LayerScriptProcessor p = new LayerScriptProcessor();
+		ScriptingFramework.ExecuteOnlyOnCurrentDocument = false;
+		ScriptingFramework.ExecuteScript(clauseCompiler, p);
+	}
+}
