@@ -112,6 +112,12 @@ namespace Autodesk.AutoCAD.DatabaseServices
         {
             IsErased = true;
         }
+
+        // Erased objects are left out; the list is copied so that the caller may erase while it walks.
+        internal static IEnumerator<ObjectId> IdsOf(IEnumerable<DBObject> objects)
+        {
+            return objects.Where(o => !o.IsErased).Select(o => o.ObjectId).ToList().GetEnumerator();
+        }
     }
 
     public abstract class Entity : DBObject
@@ -190,7 +196,7 @@ namespace Autodesk.AutoCAD.DatabaseServices
 
         public IEnumerator<ObjectId> GetEnumerator()
         {
-            return records.Where(r => !r.IsErased).Select(r => r.ObjectId).ToList().GetEnumerator();
+            return IdsOf(records);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
@@ -233,10 +239,9 @@ namespace Autodesk.AutoCAD.DatabaseServices
             return entity.ObjectId;
         }
 
-        // Erased entities are left out; the list is copied so that the caller may erase while it walks.
         public IEnumerator<ObjectId> GetEnumerator()
         {
-            return entities.Where(e => !e.IsErased).Select(e => e.ObjectId).ToList().GetEnumerator();
+            return IdsOf(entities);
         }
 
         IEnumerator IEnumerable.GetEnumerator()
