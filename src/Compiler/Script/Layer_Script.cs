@@ -114,11 +114,11 @@ namespace Layer_Script
                         BlockReference br = trans.GetObject(id, OpenMode.ForRead) as BlockReference;
                         if (br is null)
                             continue;
-                        ObjectId test = br.BlockTableRecord;
+                        ObjectId blockId = br.BlockTableRecord;
                         if (br.IsDynamicBlock)
-                            test = br.DynamicBlockTableRecord;
+                            blockId = br.DynamicBlockTableRecord;
                         
-                        Attribute_Handler.ChangeAttributeLayer(test, attribute, toLayer);
+                        Attribute_Handler.ChangeAttributeLayer(blockId, attribute, toLayer);
                     }
                 }
                 catch (System.Exception ex) { string test = ex.Message; }
@@ -247,24 +247,24 @@ namespace Layer_Script
                     LayerTable table = trans.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
                     foreach (ObjectId id in table)
                     {
-                        LayerTableRecord a = trans.GetObject(id, OpenMode.ForWrite) as LayerTableRecord;
+                        LayerTableRecord layerRecord = trans.GetObject(id, OpenMode.ForWrite) as LayerTableRecord;
                         string text = isOff?"OFF" : "ON";
 
-                        if (check.IsMatch(a.Name))
+                        if (check.IsMatch(layerRecord.Name))
                         {
-                            if (!a.IsOff.Equals(isOff))
+                            if (!layerRecord.IsOff.Equals(isOff))
                             {
-                                AddMessage(string.Format("Turn {0} Layer : {1}", text,a.Name));
-                                a.IsOff = isOff;
+                                AddMessage(string.Format("Turn {0} Layer : {1}", text,layerRecord.Name));
+                                layerRecord.IsOff = isOff;
                             }
-                            if (!a.IsFrozen.Equals(isOff))
+                            if (!layerRecord.IsFrozen.Equals(isOff))
                             {
-                                AddMessage(string.Format("Turn {0} Layer : {1}", text, a.Name));
-                                a.IsFrozen = isOff;
+                                AddMessage(string.Format("Turn {0} Layer : {1}", text, layerRecord.Name));
+                                layerRecord.IsFrozen = isOff;
                             }
                         }
 
-                        a.DowngradeOpen();
+                        layerRecord.DowngradeOpen();
                     }
                 }
                 catch (System.Exception ex) { AddMessage(ex.Message); }
@@ -285,13 +285,13 @@ namespace Layer_Script
                     LayerTable table = trans.GetObject(db.LayerTableId, OpenMode.ForRead) as LayerTable;
                     foreach (ObjectId id in table)
                     {
-                        LayerTableRecord a = trans.GetObject(id, OpenMode.ForRead) as LayerTableRecord;
+                        LayerTableRecord layerRecord = trans.GetObject(id, OpenMode.ForRead) as LayerTableRecord;
 
-                        if (check.IsMatch(a.Name)&&a.IsLocked)
+                        if (check.IsMatch(layerRecord.Name)&&layerRecord.IsLocked)
                         {
-                            AddMessage(string.Format("Unlock Layer : {0}", a.Name));
-                            a.UpgradeOpen();
-                            a.IsLocked = false;
+                            AddMessage(string.Format("Unlock Layer : {0}", layerRecord.Name));
+                            layerRecord.UpgradeOpen();
+                            layerRecord.IsLocked = false;
                         }
                     }
                 }
@@ -410,12 +410,12 @@ namespace Layer_Script
                     if (ent is null) continue;
                     if(checker.IsMatch(ent.Layer)&&ent.Layer!=toLayer)
                     {
-                        string fromLayer1 = ent.Layer;
+                        string oldLayer = ent.Layer;
                         ent.UpgradeOpen();
                         ent.Layer = Layer_Handler.GetLayer(db, toLayer);
                         ent.DowngradeOpen();
                         string text = isRecurse ? "for all layers (including in nested blocks)" : "in model space";
-                        AddMessage(string.Format("transfer all entities on layer {0} to {1} {2}", fromLayer1, toLayer, text));
+                        AddMessage(string.Format("transfer all entities on layer {0} to {1} {2}", oldLayer, toLayer, text));
                         ent.RecordGraphicsModified(true);
                     }
 
