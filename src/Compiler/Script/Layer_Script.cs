@@ -121,7 +121,7 @@ namespace Layer_Script
                         Attribute_Handler.ChangeAttributeLayer(blockId, attribute, toLayer);
                     }
                 }
-                catch (System.Exception ex) { string test = ex.Message; }
+                catch (System.Exception) { }
                 finally
                 {
                     trans.Commit();
