@@ -8,8 +8,8 @@ public class Commands
 	public void CmdLayerScript()
 	{
 		ClauseCompiler clauseCompiler = CompilerSettings.SetupCompiler();
-		LayerScriptProcessor p = new LayerScriptProcessor();
+		LayerScriptProcessor processor = new LayerScriptProcessor();
 		ScriptingFramework.ExecuteOnlyOnCurrentDocument = false;
-		ScriptingFramework.ExecuteScript(clauseCompiler, p);
+		ScriptingFramework.ExecuteScript(clauseCompiler, processor);
 	}
 }
